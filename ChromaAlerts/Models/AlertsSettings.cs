@@ -50,6 +50,7 @@ namespace ChromaAlerts.Models
         private string voiceDevice = "";
         private Color voiceColor = Colors.Red;
         private ObservableCollection<Key> _voiceHotkey = new ObservableCollection<Key>();
+        private ObservableCollection<IEffectSource> effectSource = new ObservableCollection<IEffectSource>();
 
 
         public Color FollowColor
@@ -196,7 +197,7 @@ namespace ChromaAlerts.Models
         /// The list of chat effect sources is stored as one XML string in ChatEffectSources rather
         /// than as separate settings.
         /// </summary>
-        public ObservableCollection<IEffectSource> EffectSource { get; set; } = new ObservableCollection<IEffectSource>();
+        public ObservableCollection<IEffectSource> EffectSource { get => effectSource; set => SetProperty(ref effectSource, value); }
 
         /// <summary>
         /// Types offered for creating a new chat effect source; a new IEffectSource type must be
