@@ -49,9 +49,9 @@ namespace ChromaAlerts.APIs.Services.StreamLabs
 
         private void Reconnect(object state)
         {
-            // A null socket fails this test, so once Stop clears the socket a pending retry does
-            // nothing.
-            if(socket?.State == WebSocket4Net.WebSocketState.Closed)
+            // Stop clears isRunning, so a pending retry after it does nothing. A retry armed before
+            // a socket stands, or after ConnectToSocket dropped the old one, finds none and goes on.
+            if(isRunning && (socket == null || socket.State == WebSocket4Net.WebSocketState.Closed))
             {
                 Log?.Invoke(this, "Reconnecting to StreamLabs.");
                 ConnectToSocket();
