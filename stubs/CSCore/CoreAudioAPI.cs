@@ -7,7 +7,6 @@ namespace CSCore.CoreAudioAPI
 {
     public enum DataFlow
     {
-        Render,
         Capture
     }
 
@@ -37,8 +36,7 @@ namespace CSCore.CoreAudioAPI
     {
         public IEnumerable<MMDevice> EnumAudioEndpoints(DataFlow dataFlow, DeviceState stateMask)
         {
-            if (dataFlow == DataFlow.Capture && stateMask == DeviceState.Active)
-                yield return new MMDevice("stand-in-capture", "Stand-in microphone");
+            yield return new MMDevice("stand-in-capture", "Stand-in microphone");
         }
     }
 

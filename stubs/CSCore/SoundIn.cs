@@ -1,5 +1,5 @@
 // Stand-in for the CSCore package's WasapiCapture (CSCore.SoundIn): a capture stream of a Windows
-// audio device. No device is here, so it only keeps whether it runs. See CoreAudioAPI.cs.
+// audio device. No device is here, so nothing streams. See CoreAudioAPI.cs.
 using System;
 using CSCore.CoreAudioAPI;
 
@@ -8,7 +8,6 @@ namespace CSCore.SoundIn
     public class WasapiCapture : IDisposable
     {
         public MMDevice Device { get; set; }
-        public bool Recording { get; private set; }
 
         public WasapiCapture(bool eventSync, AudioClientShareMode shareMode, int latency)
         {
@@ -20,10 +19,16 @@ namespace CSCore.SoundIn
                 throw new InvalidOperationException("No device to capture from.");
         }
 
-        public void Start() => Recording = true;
+        public void Start()
+        {
+        }
 
-        public void Stop() => Recording = false;
+        public void Stop()
+        {
+        }
 
-        public void Dispose() => Stop();
+        public void Dispose()
+        {
+        }
     }
 }
