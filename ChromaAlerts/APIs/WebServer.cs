@@ -22,17 +22,17 @@ namespace ChromaAlerts.APIs
 
         public void AddEndpoint(string endpoint, Func<HttpListenerContext, Task<Task>> Handler)
         {
-            // Started on first registration. Process returns at its first await, so this call does
-            // not block.
-            if (!_listener.IsListening)
-            { _listener.Start(); Process(); }
-
             // A duplicate registration keeps the first handler.
             if (_endpoints.ContainsKey(endpoint))
                 return;
 
             _endpoints.Add(endpoint, Handler);
             _listener.Prefixes.Add(endpoint);
+
+            // Started on first registration, once its prefix is added: waiting for a request with
+            // no prefix throws. Process returns at its first await, so this call does not block.
+            if (!_listener.IsListening)
+            { _listener.Start(); Process(); }
         }
 
         public void RemoveEndpoint(string endpoint)

@@ -92,6 +92,8 @@ namespace ChromaAlerts.Components
             });
 
             ni.ContextMenu.MenuItems.Add("Exit", (sender, e) => {
+                // Closing does not change the state, so the icon is hidden here.
+                ni.Visible = false;
                 win.Close();
             });
 

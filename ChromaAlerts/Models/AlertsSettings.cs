@@ -265,8 +265,8 @@ namespace ChromaAlerts.Models
             // The tray option lives in AppSettings, so ResetAlertSettings reloads it but does not
             // reset it.
             MinimizeToTray = Properties.AppSettings.Default.MinimizeToTray;
-            // XmlSerializer can only handle the interface-typed list if the concrete source types
-            // are known to it when serialising and deserialising.
+            // XmlSerializer can handle the list because IEffectSource is an abstract class that
+            // names the concrete source types with XmlInclude.
             XmlSerializer serializer = new XmlSerializer(typeof(List<IEffectSource>));
             // Built-in sources used when the stored XML is empty or cannot be read; they are
             // replaced only after deserialisation succeeds.

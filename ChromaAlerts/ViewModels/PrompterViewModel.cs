@@ -139,12 +139,14 @@ namespace ChromaAlerts.ViewModels
         /// </summary>
         private void UpdateItems(object sender, ElapsedEventArgs e)
         {
-            if (_audioMeterInformation == null)
+            // Read once: the UI thread may clear the field while this tick runs.
+            var audioMeterInformation = _audioMeterInformation;
+            if (audioMeterInformation == null)
                 return;
 
             string meterValues = " ";
 
-            float[] values = _audioMeterInformation.GetChannelsPeakValues();
+            float[] values = audioMeterInformation.GetChannelsPeakValues();
             foreach (var lastValue in values)
             {
                 meterValues += " " + Math.Round(lastValue * 100);

@@ -37,12 +37,16 @@ namespace ChromaAlerts.Tests
         }
 
         [Fact]
-        public void OtherCommandIsAPlainMessage()
+        public void OtherCommandWithOrWithoutPrefixIsAPlainMessage()
         {
             var message = IRCMessage.Parse(":tmi.twitch.tv 001 ann :Welcome, GLHF!");
 
             Assert.IsNotType<IRCPrivMessage>(message);
             Assert.Equal(("001", "ann :Welcome, GLHF!"), (message.Command, message.Params));
+
+            var ping = IRCMessage.Parse("PING :tmi.twitch.tv");
+
+            Assert.Equal(("", "PING", ":tmi.twitch.tv"), (ping.Prefix, ping.Command, ping.Params));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using ChromaAlerts.APIs.Common;
 using ChromaAlerts.APIs.Services.StreamLabs;
 using Xunit;
@@ -38,6 +39,21 @@ namespace ChromaAlerts.Tests
             labs.ParseMessage("[\"event\",{\"type\":\"streamlabels\",\"message\":{\"name\":\"Cid\"}}]");
 
             Assert.Equal(new[] { "follow Ann", "follow Ben" }, alerts);
+        }
+
+        [Fact]
+        public async Task FailedFirstConnectIsRetriedUntilStopped()
+        {
+            var log = new List<string>();
+            labs.Log += (sender, text) => log.Add(text);
+            labs.isAuthenticated = true;
+
+            // With no token the legacy token request fails, before any socket stands.
+            await labs.Start();
+            await Task.Delay(6000);
+            labs.Stop();
+
+            Assert.Contains("Reconnecting to StreamLabs.", log);
         }
 
         [Fact]

@@ -20,8 +20,8 @@ namespace ChromaAlerts.APIs.Services
             var tags = new Dictionary<string, string>();
             string prefix = "", parameters = "", command;
 
-            // An empty line throws here. Without tags, the first token is treated as the prefix
-            // and its first character is dropped.
+            // An empty line throws here. A prefix token loses its leading ':'; a line with neither
+            // tags nor prefix, such as "PING :host", starts with its command.
             if (messageParts[0][0] == '@')
             {
                 var rawTags = messageParts[0].Substring(1).Split(';');
@@ -50,11 +50,16 @@ namespace ChromaAlerts.APIs.Services
                 // the original text.
                 parameters = string.Join(" ", messageParts.Skip(3));
             }
-            else
+            else if (messageParts[0][0] == ':')
             {
                 prefix = messageParts[0].Substring(1);
                 command = messageParts[1];
                 parameters = string.Join(" ", messageParts.Skip(2));
+            }
+            else
+            {
+                command = messageParts[0];
+                parameters = string.Join(" ", messageParts.Skip(1));
             }
 
             IRCMessage ret;

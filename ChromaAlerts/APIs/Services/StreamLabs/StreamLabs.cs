@@ -179,6 +179,9 @@ namespace ChromaAlerts.APIs.Services.StreamLabs
         private void Socket_Closed(object sender, EventArgs e)
         {
             Log?.Invoke(this, "Connection to StreamLabs lost. Reconnecting in 5 Seconds.");
+            // The ping timer holds the closed socket; the next handshake starts a new one.
+            updateTimer?.Dispose();
+            updateTimer = null;
             // This is a single retry after 5000 ms. Reconnect then rebuilds only if the socket is
             // still Closed.
             ReconnectTimer.Change(5000, -1);
@@ -311,7 +314,7 @@ namespace ChromaAlerts.APIs.Services.StreamLabs
                                 Host?.Invoke(this, new StreamHost(v["name"].ToString(), v["name"].ToString()));
                                 break;
                             case "bits":
-                                Bit?.Invoke(this, new StreamBit(v["name"].ToString(), v["name"].ToString(), DateTime.Now, (int)v["amount"].ToObject<int>(), v["message"].ToString()));
+                                Bit?.Invoke(this, new StreamBit(v["name"].ToString(), v["name"].ToString(), DateTime.UtcNow, (int)v["amount"].ToObject<int>(), v["message"].ToString()));
                                 break;
                         }
                     }
