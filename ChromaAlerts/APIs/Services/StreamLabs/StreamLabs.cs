@@ -1,5 +1,4 @@
 using ChromaAlerts.APIs.Common;
-using ChromaAlerts.APIs.Services.StreamLabs;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -42,9 +41,9 @@ namespace ChromaAlerts.APIs.Services.StreamLabs
 
             oauth.ReceivedToken += Oauth_ReceivedToken;
             oauth.PrepareRequest += Oauth_PrepareRequest;
-            // Period -1 keeps this timer idle until Change arms it, and every Change passes -1 as
-            // the period, so each retry fires once.
-            ReconnectTimer = new Timer(Reconnect, null, -1, -1);
+            // Timeout.Infinite keeps this timer idle until Change arms it, and every Change passes
+            // it as the period, so each retry fires once.
+            ReconnectTimer = new Timer(Reconnect, null, Timeout.Infinite, Timeout.Infinite);
         }
 
         private void Reconnect(object state)
@@ -110,7 +109,7 @@ namespace ChromaAlerts.APIs.Services.StreamLabs
             var socketToken = await oauth.GetResource("legacy/token", null);
             if (socketToken == null)
             {
-                ReconnectTimer.Change(5000, -1);
+                ReconnectTimer.Change(5000, Timeout.Infinite);
                 return;
             }
 
@@ -119,7 +118,7 @@ namespace ChromaAlerts.APIs.Services.StreamLabs
             // Socket_Closed and queue another reconnect.
             if (socket != null)
             {
-                socket.MessageReceived -= Test_MessageReceived;
+                socket.MessageReceived -= Socket_MessageReceived;
                 socket.Closed -= Socket_Closed;
                 socket.Opened -= Socket_Opened;
                 socket.Close();
@@ -146,13 +145,13 @@ namespace ChromaAlerts.APIs.Services.StreamLabs
                 }
                 else
                 {
-                    ReconnectTimer.Change(5000, -1);
+                    ReconnectTimer.Change(5000, Timeout.Infinite);
                     return;
                 }
             }
             catch (Exception)
             {
-                ReconnectTimer.Change(5000, -1);
+                ReconnectTimer.Change(5000, Timeout.Infinite);
                 return;
             }
 
@@ -160,7 +159,7 @@ namespace ChromaAlerts.APIs.Services.StreamLabs
 
             socket = new WebSocket4Net.WebSocket($"wss://aws-io.streamlabs.com/socket.io/?token={param.Token}&EIO=3&transport=websocket");
 
-            socket.MessageReceived += Test_MessageReceived;
+            socket.MessageReceived += Socket_MessageReceived;
             socket.Opened += Socket_Opened;
             socket.Closed += Socket_Closed;
 
@@ -184,7 +183,7 @@ namespace ChromaAlerts.APIs.Services.StreamLabs
             updateTimer = null;
             // This is a single retry after 5000 ms. Reconnect then rebuilds only if the socket is
             // still Closed.
-            ReconnectTimer.Change(5000, -1);
+            ReconnectTimer.Change(5000, Timeout.Infinite);
         }
 
         /// <summary>
@@ -197,7 +196,7 @@ namespace ChromaAlerts.APIs.Services.StreamLabs
             isRunning = false;
             if (socket != null)
             {
-                socket.MessageReceived -= Test_MessageReceived;
+                socket.MessageReceived -= Socket_MessageReceived;
                 socket.Closed -= Socket_Closed;
                 socket.Opened -= Socket_Opened;
                 socket.Close();
@@ -230,13 +229,11 @@ namespace ChromaAlerts.APIs.Services.StreamLabs
         {
             // The caller must have put a "Parameter" dictionary on the request. Dictionary.Add
             // throws if "access_token" is already there.
-            var _oauth = (OAuth)sender;
-            ((Dictionary<string, string>)wc.Properties["Parameter"]).Add("access_token", _oauth.Token.AccessToken);
+            ((Dictionary<string, string>)wc.Properties["Parameter"]).Add("access_token", ((OAuth)sender).Token.AccessToken);
         }
 
         private void Oauth_ReceivedToken(object sender, OAuthToken e)
         {
-            var _oauth = (OAuth)sender;
             StoreToken?.Invoke(this, e);
 
             isAuthenticated = true;
@@ -255,7 +252,7 @@ namespace ChromaAlerts.APIs.Services.StreamLabs
         public event EventHandler<StreamDonation> Donation;
         public event EventHandler<StreamSubscribe> Subscribe;
 
-        static void TimerCallbacks(object state)
+        static void SendPing(object state)
         {
             ((WebSocket4Net.WebSocket)state).Send("2");
         }
@@ -278,9 +275,9 @@ namespace ChromaAlerts.APIs.Services.StreamLabs
                     value = value[0];
                 }
 
-                var Types = new List<string>() { "follow", "subscription", "donation", "host", "bits" };
+                var types = new List<string>() { "follow", "subscription", "donation", "host", "bits" };
 
-                if (value.Type == JTokenType.Object && Types.Contains(value.Value<string>("type")))
+                if (value.Type == JTokenType.Object && types.Contains(value.Value<string>("type")))
                 {
                     var msgType = value.Value<string>("type");
                     var jvalue = value["message"];
@@ -306,15 +303,15 @@ namespace ChromaAlerts.APIs.Services.StreamLabs
                                 break;
                             case "donation":
                                 // A missing key or a non-numeric amount throws.
-                                // Test_MessageReceived catches it, and the rest of that batch is
+                                // Socket_MessageReceived catches it, and the rest of that batch is
                                 // dropped.
-                                Donation?.Invoke(this, new StreamDonation(v["from"].ToString(), v["from"].ToString(), DateTime.UtcNow, (int)v["amount"].ToObject<int>(), v["message"].ToString()));
+                                Donation?.Invoke(this, new StreamDonation(v["from"].ToString(), v["from"].ToString(), DateTime.UtcNow, v["amount"].ToObject<int>(), v["message"].ToString()));
                                 break;
                             case "host":
                                 Host?.Invoke(this, new StreamHost(v["name"].ToString(), v["name"].ToString()));
                                 break;
                             case "bits":
-                                Bit?.Invoke(this, new StreamBit(v["name"].ToString(), v["name"].ToString(), DateTime.UtcNow, (int)v["amount"].ToObject<int>(), v["message"].ToString()));
+                                Bit?.Invoke(this, new StreamBit(v["name"].ToString(), v["name"].ToString(), DateTime.UtcNow, v["amount"].ToObject<int>(), v["message"].ToString()));
                                 break;
                         }
                     }
@@ -345,12 +342,12 @@ namespace ChromaAlerts.APIs.Services.StreamLabs
             // The timer keeps the socket it was given. Example: pingInterval 25000 sends the first
             // "2" after 25 s and then one every 25 s. Disposing first stops two timers pinging
             // after a reconnect.
-            updateTimer = new Timer(TimerCallbacks, socket, json.Value<int>("pingInterval"), json.Value<int>("pingInterval"));
+            updateTimer = new Timer(SendPing, socket, json.Value<int>("pingInterval"), json.Value<int>("pingInterval"));
 
             isInit = true;
         }
 
-        private void Test_MessageReceived(object sender, WebSocket4Net.MessageReceivedEventArgs e)
+        private void Socket_MessageReceived(object sender, WebSocket4Net.MessageReceivedEventArgs e)
         {
             // An Engine.IO "0" open packet carries the handshake JSON, and "42" carries an event.
             // Other frames are ignored.
@@ -365,7 +362,7 @@ namespace ChromaAlerts.APIs.Services.StreamLabs
                 {
                     // Errors are logged and swallowed so that one bad frame does not stop later
                     // messages.
-                    ExceptionHandler.Handle(ex, false, $"Failed Parsing message: \n" + msg + "\n\n");
+                    ExceptionHandler.Handle(ex, false, "Failed Parsing message: \n" + msg + "\n\n");
                 }
             }
             if (e.Message.StartsWith("42"))
@@ -378,7 +375,7 @@ namespace ChromaAlerts.APIs.Services.StreamLabs
                 }
                 catch (Exception ex)
                 {
-                    ExceptionHandler.Handle(ex, false, $"Failed Parsing message: \n" + msg + "\n\n");
+                    ExceptionHandler.Handle(ex, false, "Failed Parsing message: \n" + msg + "\n\n");
                 }
             }
         }

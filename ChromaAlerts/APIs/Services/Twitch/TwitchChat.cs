@@ -37,7 +37,7 @@ namespace ChromaAlerts.APIs.Services.Twitch
             oauth.ReceivedToken += Oauth_ReceivedToken;
             oauth.PrepareRequest += Oauth_PrepareRequest;
             // Idle until Change arms it; each retry fires once.
-            ReconnectTimer = new Timer(Reconnect, null, -1, -1);
+            ReconnectTimer = new Timer(Reconnect, null, Timeout.Infinite, Timeout.Infinite);
         }
 
         private void Reconnect(object state)
@@ -106,7 +106,7 @@ namespace ChromaAlerts.APIs.Services.Twitch
             login = users == null ? null : (string)JObject.Parse(users).SelectToken("data[0].login");
             if (login == null)
             {
-                ReconnectTimer.Change(5000, -1);
+                ReconnectTimer.Change(5000, Timeout.Infinite);
                 return;
             }
 
@@ -134,7 +134,7 @@ namespace ChromaAlerts.APIs.Services.Twitch
         private void Socket_Closed(object sender, EventArgs e)
         {
             Log?.Invoke(this, "Connection to Twitch chat lost. Reconnecting in 5 Seconds.");
-            ReconnectTimer.Change(5000, -1);
+            ReconnectTimer.Change(5000, Timeout.Infinite);
         }
 
         /// <summary>
@@ -229,7 +229,7 @@ namespace ChromaAlerts.APIs.Services.Twitch
             catch (Exception ex)
             {
                 // One bad frame is reported and does not stop later ones.
-                ExceptionHandler.Handle(ex, false, $"Failed Parsing message: \n" + e.Message + "\n\n");
+                ExceptionHandler.Handle(ex, false, "Failed Parsing message: \n" + e.Message + "\n\n");
             }
         }
     }
