@@ -27,16 +27,16 @@ namespace ChromaAlerts.APIs
 
                         if (dump)
                         {
-                            string DumpPath = Path.Combine(Path.GetTempPath(), "TwitchChroma" + eid + ".mdmp");
+                            string dumpPath = Path.Combine(Path.GetTempPath(), "TwitchChroma" + eid + ".mdmp");
                             try
                             {
-                                using (var fs = new FileStream(DumpPath, FileMode.Create, FileAccess.ReadWrite, FileShare.Write))
+                                using (var fs = new FileStream(dumpPath, FileMode.Create, FileAccess.ReadWrite, FileShare.Write))
                                 {
                                     // The dump is written inside the using block, so the file is
                                     // closed before UploadFile reads it.
                                     MiniDump.Write(fs.SafeFileHandle, MiniDump.Option.Normal, MiniDump.ExceptionInfo.Present);
                                 }
-                                wc.UploadFile("https://reports.example/crashreporting/crash.php?dmp=1&id=" + eid, "POST", DumpPath);
+                                wc.UploadFile("https://reports.example/crashreporting/crash.php?dmp=1&id=" + eid, "POST", dumpPath);
                             }
                             catch (Exception)
                             {
@@ -44,7 +44,7 @@ namespace ChromaAlerts.APIs
                             finally
                             {
                                 // The temp dump is deleted whether or not the upload succeeded.
-                                File.Delete(DumpPath);
+                                File.Delete(dumpPath);
                             }
                         }
 

@@ -174,7 +174,7 @@ namespace ChromaAlerts.APIs
         {
             try
             {
-                var requestPath = new Uri(Connection.BaseUrl, String.Format("{0}", resource));
+                var requestPath = new Uri(Connection.BaseUrl, resource);
                 using (var client = new HttpClient())
                 {
                     var request = new HttpRequestMessage() { RequestUri = requestPath, Method = HttpMethod.Get };

@@ -20,13 +20,13 @@ namespace ChromaAlerts.APIs
         {
         }
 
-        public void AddEndpoint(string endpoint, Func<HttpListenerContext, Task<Task>> Handler)
+        public void AddEndpoint(string endpoint, Func<HttpListenerContext, Task<Task>> handler)
         {
             // A duplicate registration keeps the first handler.
             if (_endpoints.ContainsKey(endpoint))
                 return;
 
-            _endpoints.Add(endpoint, Handler);
+            _endpoints.Add(endpoint, handler);
             _listener.Prefixes.Add(endpoint);
 
             // Started on first registration, once its prefix is added: waiting for a request with
