@@ -60,7 +60,7 @@ namespace ChromaAlerts.Effects
                         var index = (Offset + x) % TotalKeys;
                         // With 22 positions each step is about 4.55 percent, e.g. index 11 gives
                         // 50 percent.
-                        var percentValue = (double)(100d / TotalKeys) * index;
+                        var percentValue = 100d / TotalKeys * index;
                         var color = GetColorFromSteps(StepsSpectrum, percentValue);
                         // Chroma Link LEDs are addressed from 1, so position x maps to LED x + 1.
                         chroma.ChromaLink[x + 1] = color;
@@ -94,7 +94,7 @@ namespace ChromaAlerts.Effects
                     for (int x = 0; x < PrimaryKeys; x++)
                     {
                         var index = (Offset + x) % TotalKeys;
-                        var percentValue = (double)(100d / TotalKeys) * index;
+                        var percentValue = 100d / TotalKeys * index;
                         color = GetColorFromSteps(StepsKeyboard, percentValue);
                         for (int y = 0; y < 6; y++)
                         {
@@ -131,7 +131,7 @@ namespace ChromaAlerts.Effects
                     for (int x = 0; x < PrimaryKeys; x++)
                     {
                         var index = (Offset + x) % TotalKeys;
-                        var percentValue = (double)(100d / TotalKeys) * index;
+                        var percentValue = 100d / TotalKeys * index;
                         color = GetColorFromSteps(StepsSpectrum, percentValue);
                         for (int y = 0; y < 7; y++)
                         {
@@ -170,8 +170,8 @@ namespace ChromaAlerts.Effects
             var scolor = Steps.Reverse().FirstOrDefault(a => a.Key <= percent);
             var ecolor = Steps.FirstOrDefault(a => a.Key > scolor.Key);
             var steps = ecolor.Key - scolor.Key;
-            var relperc = (double)(100d / steps) * (double)(percent - scolor.Key);
-            var finalPerc = (double)relperc / 100f;
+            var relperc = 100d / steps * (percent - scolor.Key);
+            var finalPerc = relperc / 100f;
             return BlendColors(scolor, ecolor, finalPerc);
         }
 

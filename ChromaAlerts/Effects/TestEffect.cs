@@ -23,10 +23,10 @@ namespace ChromaAlerts.Effects
         {
             Color = Colors.Green;
             // Any other field count keeps the green default colour and no key text.
-            var test = text.Split(':');
-            if(test.Length == 2)
+            var fields = text.Split(':');
+            if(fields.Length == 2)
             {
-                PropertyInfo prop = typeof(Colors).GetProperty(test[0], BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
+                PropertyInfo prop = typeof(Colors).GetProperty(fields[0], BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
                 if (prop != null)
                 {
                     if(prop.GetValue(null, null) is Color color)
@@ -35,22 +35,22 @@ namespace ChromaAlerts.Effects
                     }
                 }
             }
-            if (test.Length == 4)
+            if (fields.Length == 4)
             {
                 // byte.Parse throws for a value outside 0 to 255 or not a number, so a bad colour
                 // field fails the constructor.
-                Color = Color.FromRgb(byte.Parse(test[0]), byte.Parse(test[1]), byte.Parse(test[2]));               
+                Color = Color.FromRgb(byte.Parse(fields[0]), byte.Parse(fields[1]), byte.Parse(fields[2]));               
             }
-            if(test.Length == 6)
+            if(fields.Length == 6)
             {
-                Color = Color.FromRgb(byte.Parse(test[0]), byte.Parse(test[1]), byte.Parse(test[2]));
-                Text = test[3];
+                Color = Color.FromRgb(byte.Parse(fields[0]), byte.Parse(fields[1]), byte.Parse(fields[2]));
+                Text = fields[3];
                 try
                 {
                     // An unreadable speed keeps the default of 100 ms.
-                    Speed = int.Parse(test[4]);
+                    Speed = int.Parse(fields[4]);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
                 // Hold times below 100 ms are raised to 100.

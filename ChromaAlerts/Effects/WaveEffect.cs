@@ -148,7 +148,7 @@ namespace ChromaAlerts.Effects
 
                     Thread.Sleep(50);
                     phase += 1;
-                    if (phase > 22)
+                    if (phase > frequency)
                         phase = 0;
                 }
             });
@@ -168,8 +168,8 @@ namespace ChromaAlerts.Effects
             Chroma.Instance.Keypad.SetWave((Corale.Colore.Razer.Keypad.Effects.Direction) Enum.Parse(typeof (Corale.Colore.Razer.Keypad.Effects.Direction), direction));
             // The mouse uses BackToFront/FrontToBack, mapped from the horizontal direction shared
             // by the other devices.
-            var dir2 = direction == "LeftToRight" ? "BackToFront" : "FrontToBack";
-            Chroma.Instance.Mouse.SetWave((Corale.Colore.Razer.Mouse.Effects.Direction)Enum.Parse(typeof (Corale.Colore.Razer.Mouse.Effects.Direction), dir2));
+            var mouseDirection = direction == "LeftToRight" ? "BackToFront" : "FrontToBack";
+            Chroma.Instance.Mouse.SetWave((Corale.Colore.Razer.Mouse.Effects.Direction)Enum.Parse(typeof (Corale.Colore.Razer.Mouse.Effects.Direction), mouseDirection));
             Chroma.Instance.Mousepad.SetWave((Corale.Colore.Razer.Mousepad.Effects.Direction)Enum.Parse(typeof (Corale.Colore.Razer.Mousepad.Effects.Direction), direction));
             var thread = ChromaLinkWave(chroma);
             thread.Start();
