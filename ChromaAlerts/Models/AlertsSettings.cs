@@ -191,7 +191,7 @@ namespace ChromaAlerts.Models
 
         public Color VoiceColor { get => voiceColor; set => SetProperty(ref voiceColor, value); }
 
-        public ObservableCollection<System.Windows.Input.Key> VoiceHotkey { get => _voiceHotkey; set => SetProperty(ref _voiceHotkey, value); }
+        public ObservableCollection<Key> VoiceHotkey { get => _voiceHotkey; set => SetProperty(ref _voiceHotkey, value); }
 
         /// <summary>
         /// The list of chat effect sources is stored as one XML string in ChatEffectSources rather
@@ -238,7 +238,7 @@ namespace ChromaAlerts.Models
             }
             else
             {
-                VoiceHotkey = new ObservableCollection<System.Windows.Input.Key>();
+                VoiceHotkey = new ObservableCollection<Key>();
             }
         }
 
@@ -305,7 +305,7 @@ namespace ChromaAlerts.Models
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // ignored
             }
@@ -317,7 +317,7 @@ namespace ChromaAlerts.Models
         public void ResetVoiceSettings()
         {
             Properties.VoiceSettings.Default.Reset();
-            Properties.VoiceSettings.Default.Save(); ;
+            Properties.VoiceSettings.Default.Save();
             LoadVoiceSettings();
         }
 

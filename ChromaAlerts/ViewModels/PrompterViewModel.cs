@@ -54,12 +54,12 @@ namespace ChromaAlerts.ViewModels
             _globalKeyboardHook.KeyboardPressed += OnKeyPressed;
 
             AlertsSettings.VoiceHotkey.CollectionChanged += Hotkey_CollectionChanged;
-            AlertsSettings.PropertyChanged += AlertsSettings_PropertyChanged1;
+            AlertsSettings.PropertyChanged += AlertsSettings_VoiceHotkeyChanged;
 
             UpdateHotkeyText();
         }
 
-        private void AlertsSettings_PropertyChanged1(object sender, PropertyChangedEventArgs e)
+        private void AlertsSettings_VoiceHotkeyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "VoiceHotkey")
             {
@@ -290,12 +290,12 @@ namespace ChromaAlerts.ViewModels
             if (e.KeyboardState == GlobalKeyboardHook.KeyboardState.KeyDown && !pressedKeys.Contains(input))
             {
                 doUpdate = true;
-                pressedKeys.Add(KeyInterop.KeyFromVirtualKey(e.KeyboardData.VirtualCode));
+                pressedKeys.Add(input);
             }
             else if (e.KeyboardState == GlobalKeyboardHook.KeyboardState.KeyUp && pressedKeys.Contains(input))
             {
                 doUpdate = true;
-                pressedKeys.Remove(KeyInterop.KeyFromVirtualKey(e.KeyboardData.VirtualCode));
+                pressedKeys.Remove(input);
             }
 
             // The hotkey is ignored while the window has focus.
